@@ -1250,10 +1250,11 @@ namespace RalnoNix.Data
             {
                 double doublefreq = double.Parse(freq);
                 // This is the inverse of DataToFreq. The decimal digits of the frequency times
-                // 100000 are read as hex. For example, "436.25" gives 43625000, which becomes
-                // 0x43625000, stored low byte first as 00 50 62 43. Unparsable text gives four
-                // 0xff bytes, which is the empty-slot marker on read.
-                uintfreq = (uint)(doublefreq * 100000);
+                // 100000, rounded (144.39 * 100000 is a hair under 14439000 as a double), are read
+                // as hex. For example, "436.25" gives 43625000, which becomes 0x43625000, stored
+                // low byte first as 00 50 62 43. Unparsable text gives four 0xff bytes, which is
+                // the empty-slot marker on read.
+                uintfreq = (uint)Math.Round(doublefreq * 100000);
                 frqCode = System.Convert.ToUInt32(uintfreq.ToString(), 16);
                 dat[3] = (byte)(frqCode >> 24);
                 dat[2] = (byte)(frqCode >> 16);
