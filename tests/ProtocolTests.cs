@@ -108,6 +108,14 @@ namespace RalnoNix.Tests
             Assert.True(memory.Skip(from).Take(to - from).All(b => b == 0xff), "0xff from " + from + " to " + to);
         }
 
+        /// <summary>
+        /// A channel's fields in the order of its class: frequencies, tones, then the flag bits.
+        /// </summary>
+        static object[] Fields(DataChannel ch)
+        {
+            return new object[] { ch.RxFreq, ch.TxFreq, ch.RxCtsDcs, ch.TxCtsDcs, ch.Jmpfreq, ch.ScanAdd, ch.BandWide, ch.PowerMode, ch.BusyLock };
+        }
+
         static DataChannel Channel(string rxFreq, string txFreq, string rxTone, string txTone)
         {
             return new DataChannel { RxFreq = rxFreq, TxFreq = txFreq, RxCtsDcs = rxTone, TxCtsDcs = txTone };
@@ -130,12 +138,8 @@ namespace RalnoNix.Tests
 
                 DataSetApp data = link.Read();
 
-                DataChannel ch = data.dataChannel[0];
-                Assert.Equal(new object[] { "436.25000", "436.30000", "88.5", "D023N", 1, 1, 1, 1, 1 },
-                    new object[] { ch.RxFreq, ch.TxFreq, ch.RxCtsDcs, ch.TxCtsDcs, ch.Jmpfreq, ch.ScanAdd, ch.BandWide, ch.PowerMode, ch.BusyLock });
-                ch = data.dataChannel[5];
-                Assert.Equal(new object[] { "146.52500", "146.52500", "123.0", "D754I", 0, 0, 0, 0, 0 },
-                    new object[] { ch.RxFreq, ch.TxFreq, ch.RxCtsDcs, ch.TxCtsDcs, ch.Jmpfreq, ch.ScanAdd, ch.BandWide, ch.PowerMode, ch.BusyLock });
+                Assert.Equal(new object[] { "436.25000", "436.30000", "88.5", "D023N", 1, 1, 1, 1, 1 }, Fields(data.dataChannel[0]));
+                Assert.Equal(new object[] { "146.52500", "146.52500", "123.0", "D754I", 0, 0, 0, 0, 0 }, Fields(data.dataChannel[5]));
                 Assert.Equal("", data.dataChannel[1].RxFreq);
                 DataSysFunc f = data.dataSysFunc;
                 Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 1, 0, 1, 9, 10, 11, 12, 4660 },
@@ -164,9 +168,7 @@ namespace RalnoNix.Tests
                 AssertFill(mem, 1624, 0x10000);
 
                 DataSetApp back = link.Read();
-                DataChannel ch = back.dataChannel[2];
-                Assert.Equal(new object[] { "436.25000", "436.30000", "88.5", "D023N", 0, 0, 0, 0, 0 },
-                    new object[] { ch.RxFreq, ch.TxFreq, ch.RxCtsDcs, ch.TxCtsDcs, ch.Jmpfreq, ch.ScanAdd, ch.BandWide, ch.PowerMode, ch.BusyLock });
+                Assert.Equal(new object[] { "436.25000", "436.30000", "88.5", "D023N", 0, 0, 0, 0, 0 }, Fields(back.dataChannel[2]));
                 DataSysFunc f = back.dataSysFunc;
                 Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 },
                     new[] { f.Voicesw, f.Voicesel, f.Scansw, f.Voxsw, f.Voxgain, f.SideTone, f.Lowtxdis, f.Hightxdis, f.Sql, f.EmergMode, f.ToT, f.Tail });
@@ -327,10 +329,7 @@ namespace RalnoNix.Tests
                     new[] { back.dataChannel[0].RxFreq, back.dataChannel[0].TxFreq, back.dataChannel[1].RxFreq, back.dataChannel[1].TxFreq });
                 foreach (int i in new[] { 0, 2 })
                 {
-                    DataChannel ch = data.dataChannel[i];
-                    DataChannel got = back.dataChannel[i];
-                    Assert.Equal(new[] { ch.Jmpfreq, ch.ScanAdd, ch.BandWide, ch.PowerMode, ch.BusyLock },
-                        new[] { got.Jmpfreq, got.ScanAdd, got.BandWide, got.PowerMode, got.BusyLock });
+                    Assert.Equal(Fields(data.dataChannel[i]).Skip(4), Fields(back.dataChannel[i]).Skip(4));
                 }
                 Assert.Equal(new[] { 1, 0, 1 }, new[] { back.dataSysFunc.Beep, back.dataSysFunc.Save, back.dataSysFunc.TxendTone });
             }
