@@ -54,7 +54,7 @@ namespace RalnoNix.Stubs
                         {
                             ReadBytes(7);
                             greeted = true;
-                            Answer(0x06);
+                            port.WriteByte(0x06);
                         }
                         else
                         {
@@ -63,10 +63,10 @@ namespace RalnoNix.Stubs
                         }
                         break;
                     case 0x06:
-                        Answer(0x06);
+                        port.WriteByte(0x06);
                         break;
                     case 0x45:
-                        Answer(0x46);
+                        port.WriteByte(0x46);
                         break;
                     case 0x52:
                         SendBlock(MainMemory, cmd);
@@ -76,11 +76,11 @@ namespace RalnoNix.Stubs
                         break;
                     case 0x57:
                         StoreBlock(MainMemory);
-                        Answer(0x06);
+                        port.WriteByte(0x06);
                         break;
                     case 0xFF:
                         StoreBlock(TuneMemory);
-                        Answer(0x41);
+                        port.WriteByte(0x41);
                         break;
                 }
             }
@@ -120,11 +120,6 @@ namespace RalnoNix.Stubs
                 got += n;
             }
             return buffer;
-        }
-
-        private void Answer(byte b)
-        {
-            port.WriteByte(b);
         }
 
         static void Main(string[] args)
