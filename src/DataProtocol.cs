@@ -46,7 +46,7 @@ namespace RalnoNix.Data
         public ushort eepAddr = 0;                          // 数据读写地址
         private int ChnIdx = 0;                             // 信道索引
 
-        private static bool FlgSure = false;                  //确定帧 
+        private bool FlgSure = false;                         //确定帧 
         private SerialPort sp = null;                         //串口
 
 
@@ -171,6 +171,11 @@ namespace RalnoNix.Data
             {
                 return PROMPT.ILLEGAL_DATA;
             }
+            finally
+            {
+                // The retry timer ends with the run, or it would keep firing.
+                timer.Dispose();
+            }
 
         }
         #region 专用指令
@@ -231,7 +236,8 @@ namespace RalnoNix.Data
                             {
                                 if (sp.ReadByte() == 0x06)
                                 {
-                                    // FlgSure is static, so it outlives this instance. In write
+                                    // FlgSure belongs to this instance, so a session that fails
+                                    // after setting it leaves the next one unaffected. In write
                                     // mode the first pass through the handshake ends at
                                     // HANDSHAKE7, which sets it and restarts from HANDSHAKE1. On
                                     // the second pass the 0x06 here returns success and clears it
@@ -932,9 +938,9 @@ namespace RalnoNix.Data
                         case STATE.STATE_WRITE2:
                             if (sp.BytesToRead >= 1)
                             {
-                                timer.Stop();
                                 if (sp.ReadByte() == 0x41)
                                 {
+                                    timer.Stop();
                                     data[0]=0x47;
                                     sp.Write(data,0,1);
                                     flagTransmitting = false;
@@ -997,9 +1003,9 @@ namespace RalnoNix.Data
                         case STATE.STATE_HANDSHAKE3:
                             if (sp.BytesToRead >= 1)
                             {
-                                timer.Stop();
                                 if (sp.ReadByte() == 0x46)
                                 {
+                                    timer.Stop();
                                     flagTransmitting = false;
                                     return true;
                                 }

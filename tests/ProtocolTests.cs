@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using RalnoNix;
 using RalnoNix.Data;
 using RalnoNix.Stubs;
@@ -35,13 +36,38 @@ namespace RalnoNix.Tests
             {
                 Thread.Sleep(50);
             }
+            radioPort = new SerialPort(radioSide, 9600, Parity.None, 8, StopBits.One);
+            radioPort.Open();
             if (withRadio)
             {
-                radioPort = new SerialPort(radioSide, 9600, Parity.None, 8, StopBits.One);
-                radioPort.Open();
                 Radio = new Radio(radioPort.BaseStream);
                 new Thread(() => { try { Radio.Serve(); } catch (Exception) { } }) { IsBackground = true }.Start();
             }
+        }
+
+        /// <summary>
+        /// Plays the radio by hand where there is no stand-in: each step takes that many of the
+        /// host's bytes and sends its answer. After the last step the radio is silent.
+        /// </summary>
+        public void Script(params (int take, byte[] answer)[] steps)
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    foreach (var step in steps)
+                    {
+                        for (int i = 0; i < step.take; i++)
+                        {
+                            radioPort.ReadByte();
+                        }
+                        radioPort.Write(step.answer, 0, step.answer.Length);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>
@@ -51,7 +77,11 @@ namespace RalnoNix.Tests
         public PROMPT Run(OPT_DIR dir, DataSetApp data, out DataSetApp readData)
         {
             Thread.Sleep(100);
-            return Frm_Progress.RunOperation(HostPort, data, dir, null, out readData);
+            DataSetApp got = null;
+            Task<PROMPT> operation = Task.Run(() => Frm_Progress.RunOperation(HostPort, data, dir, null, out got));
+            Assert.True(operation.Wait(10000), "the operation does not end");
+            readData = got;
+            return operation.Result;
         }
 
         public DataSetApp Read(PROMPT expected = PROMPT.SUCCESS)
@@ -71,10 +101,7 @@ namespace RalnoNix.Tests
         {
             socat.Kill();
             socat.WaitForExit();
-            if (radioPort != null)
-            {
-                radioPort.Close();
-            }
+            radioPort.Close();
         }
     }
 
@@ -101,6 +128,11 @@ namespace RalnoNix.Tests
         static void AssertBytes(byte[] memory, int addr, params int[] expected)
         {
             Assert.Equal(expected.Select(b => (byte)b).ToArray(), memory.Skip(addr).Take(expected.Length).ToArray());
+        }
+
+        static byte[] Fill(int count)
+        {
+            return Enumerable.Repeat((byte)0xff, count).ToArray();
         }
 
         static void AssertFill(byte[] memory, int from, int to)
@@ -207,6 +239,14 @@ namespace RalnoNix.Tests
                 FormMain.FlgSet = false;
                 Assert.Equal(4660, link.Read().dataSysFunc.Jmpcode);
             }
+            using (RadioLink link = new RadioLink(false))
+            {
+                // A wrong answer to the hopping write, then to the end of the hopping read.
+                link.Script((12, new byte[] { 0x00 }), (4, Fill(12)), (1, new byte[] { 0x00 }));
+                FormMain.FlgSet = true;
+                link.Write(new DataSetApp(), PROMPT.FAIL);
+                link.Read(PROMPT.FAIL);
+            }
         }
 
         [Fact]
@@ -254,6 +294,12 @@ namespace RalnoNix.Tests
         [Fact]
         public void WrongPasswordWritesNothingAndNoRadioFails()
         {
+            using (RadioLink link = new RadioLink(false))
+            {
+                // The radio falls silent after a write's confirm exchange (0x45, 0x46).
+                link.Script((8, new byte[] { 0x06 }), (1, Fill(8)), (1, new byte[] { 0x06 }), (4, Fill(20)), (1, new byte[] { 0x06 }), (1, new byte[] { 0x46 }));
+                link.Write(new DataSetApp(), PROMPT.FAIL);
+            }
             using (RadioLink link = new RadioLink())
             {
                 Put(link.Radio.MainMemory, 1968, '9');
