@@ -418,9 +418,9 @@ namespace RalnoNix.Data
                                     // At 1600, the first byte packs three switches: bit 0 for
                                     // Beep, bit 1 for Save and bit 2 for TxendTone. writeInfo
                                     // packs them back the same way.
-                                    bufForData.dataSysFunc.Beep = dataBuffer1[0] & (int)0x01;
-                                    bufForData.dataSysFunc.Save = (dataBuffer1[0] & (int)0x02) >> 1;
-                                    bufForData.dataSysFunc.TxendTone = (dataBuffer1[0] & (int)0x04) >> 2;
+                                    bufForData.dataSysFunc.Beep = dataBuffer1[0] & 0x01;
+                                    bufForData.dataSysFunc.Save = (dataBuffer1[0] & 0x02) >> 1;
+                                    bufForData.dataSysFunc.TxendTone = (dataBuffer1[0] & 0x04) >> 2;
                                     bufForData.dataSysFunc.Sql = dataBuffer1[1];
                                     bufForData.dataSysFunc.EmergMode = dataBuffer1[2];
                                     bufForData.dataSysFunc.ToT = dataBuffer1[3];
@@ -433,8 +433,8 @@ namespace RalnoNix.Data
                                 // block at 1616 is read but not decoded.
                                 eepAddr+=16;
                                 state = STATE.STATE_READ3;
-                                reqData1[1] = (byte)((int)eepAddr >> 8);
-                                reqData1[2] = (byte)((int)eepAddr);
+                                reqData1[1] = (byte)(eepAddr >> 8);
+                                reqData1[2] = (byte)eepAddr;
 
                                 timesForRetry = 5;
                                 flagRetry = false;
@@ -511,12 +511,12 @@ namespace RalnoNix.Data
                                 {
                                     if (appData.dataChannel[ChnIdx].RxFreq != "")
                                     {
-                                        byte[] freqBuf = (byte[])FreqToData(appData.dataChannel[ChnIdx].RxFreq);
+                                        byte[] freqBuf = FreqToData(appData.dataChannel[ChnIdx].RxFreq);
                                         writeData1[4] = freqBuf[0];
                                         writeData1[5] = freqBuf[1];
                                         writeData1[6] = freqBuf[2];
                                         writeData1[7] = freqBuf[3];
-                                        freqBuf = (byte[])FreqToData(appData.dataChannel[ChnIdx].TxFreq);
+                                        freqBuf = FreqToData(appData.dataChannel[ChnIdx].TxFreq);
                                         writeData1[8] = freqBuf[0];
                                         writeData1[9] = freqBuf[1];
                                         writeData1[10] = freqBuf[2];
@@ -608,8 +608,8 @@ namespace RalnoNix.Data
                                     // bytes are then set.
                                     Array.Copy(writeAck, writeData1, 12);
                                     eepAddr += 8;
-                                    writeData1[1] = (byte)((int)eepAddr >> 8);
-                                    writeData1[2] = (byte)((int)eepAddr);
+                                    writeData1[1] = (byte)(eepAddr >> 8);
+                                    writeData1[2] = (byte)eepAddr;
                                     // With FlgPwd set, the write jumps from 1632 to 1968 to store
                                     // the new password, and the block after that (1976) ends the
                                     // write. Without it, writing ends at 1632.
@@ -618,8 +618,8 @@ namespace RalnoNix.Data
                                         if (eepAddr == 1632)//代码末尾
                                         {
                                             eepAddr = 1968;//写密码
-                                            writeData1[1] = (byte)((int)eepAddr >> 8);
-                                            writeData1[2] = (byte)((int)eepAddr);
+                                            writeData1[1] = (byte)(eepAddr >> 8);
+                                            writeData1[2] = (byte)eepAddr;
                                             state = STATE.STATE_WRITE1;
                                         }
                                         else if (eepAddr < 1632)
@@ -834,21 +834,21 @@ namespace RalnoNix.Data
                                 }
                             }
 
-                            writeData1[1] = (byte)((int)eepAddr >> 8);
-                            writeData1[2] = (byte)((int)eepAddr);
+                            writeData1[1] = (byte)(eepAddr >> 8);
+                            writeData1[2] = (byte)eepAddr;
                             // The device address differs from eepAddr. Up to 136 the high byte is
                             // 0x02 and the low byte is eepAddr. Above that the high byte is 0x03
                             // and the low byte is eepAddr + 112, truncated to a byte. For example,
                             // 144 maps to 0x03, 0x00, and 176 maps to 0x03, 0x20.
                             if (eepAddr <= 136)
                             {
-                                writeData1[1] = (byte)(((int)eepAddr >> 8)+2);
-                                writeData1[2] = (byte)((int)eepAddr);
+                                writeData1[1] = (byte)((eepAddr >> 8)+2);
+                                writeData1[2] = (byte)eepAddr;
                             }
                             else
                             {
-                                writeData1[1] = (byte)(((int)eepAddr >> 8)+3);
-                                writeData1[2] = (byte)((int)eepAddr + 112);
+                                writeData1[1] = (byte)((eepAddr >> 8)+3);
+                                writeData1[2] = (byte)(eepAddr + 112);
                             }
 
                             // writeData1[3] holds the payload length, 8, so 12 bytes are sent.
@@ -861,7 +861,7 @@ namespace RalnoNix.Data
                         case STATE.STATE_WRITE2:
                             if (sp.BytesToRead >= 1)
                             {
-                                if ((byte)sp.ReadByte() == 0x41)
+                                if (sp.ReadByte() == 0x41)
                                 {
                                     // Each block is acknowledged with 0x41. Blocks continue
                                     // through 184, and the ack for 184 ends tuning with 0x47.
@@ -1301,12 +1301,12 @@ namespace RalnoNix.Data
                     if ('N' == strDat[4])
                     {
 
-                        dat[1] = (byte)((byte)(code >> 8) | 0x80);
+                        dat[1] = (byte)((code >> 8) | 0x80);
                         dat[0] = (byte)(code);
                     }
                     else
                     {
-                        dat[1] = (byte)((byte)(code >> 8) | 0xc0);
+                        dat[1] = (byte)((code >> 8) | 0xc0);
                         dat[0] = (byte)(code);
                     }
                 }

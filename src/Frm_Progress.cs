@@ -102,7 +102,7 @@ namespace RalnoNix
         {
             if (protocol != null)
             {
-                progressBar.Value = Math.Min((int)protocol.eepAddr, progressBar.Maximum);
+                progressBar.Value = Math.Min(protocol.eepAddr, progressBar.Maximum);
             }
             if (!finished)
             {
