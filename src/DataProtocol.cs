@@ -528,8 +528,7 @@ namespace RalnoNix.Data
                                 {
                                     if (appData.dataChannel[ChnIdx].RxFreq != "")
                                     {
-                                        byte[] cdcssBuffer = new byte[2];
-                                        cdcssBuffer = SubAudioToData(appData.dataChannel[ChnIdx].RxCtsDcs);
+                                        byte[] cdcssBuffer = SubAudioToData(appData.dataChannel[ChnIdx].RxCtsDcs);
                                         writeData1[4] = cdcssBuffer[0];
                                         writeData1[5] = cdcssBuffer[1];
                                         cdcssBuffer = SubAudioToData(appData.dataChannel[ChnIdx].TxCtsDcs);
@@ -1156,8 +1155,7 @@ namespace RalnoNix.Data
                     flagRandom = true;
                 }
                 string code;
-                UInt16 temp = 0;
-                temp = (UInt16)(((dat[1] & 0x07) << 8) + dat[0]);
+                UInt16 temp = (UInt16)(((dat[1] & 0x07) << 8) + dat[0]);
                 code = System.Convert.ToString(temp, 16);
                 if (code.Length == 2)
                 {
