@@ -270,8 +270,8 @@ namespace RalnoNix.Data
                             if (sp.BytesToRead >= 20)
                             {
                                 sp.Read(bufForReceiveData, 0, 20);
-                                ASCIIEncoding ASCIi = new ASCIIEncoding();
-                                byte[] pwdBuffer = ASCIi.GetBytes(FormMain.OptPwd);
+                                ASCIIEncoding userEnc = new ASCIIEncoding();
+                                byte[] pwdBuffer = userEnc.GetBytes(FormMain.OptPwd);
 
                                 // This value skips the comparison entirely, and the handshake
                                 // continues as if the password matched.
@@ -489,7 +489,7 @@ namespace RalnoNix.Data
         private bool writeInfo()
         {
             byte[] writeData1 = new byte[] { 0x57,0x00,0x00,0x08,0xff,0xff,0xff,0xff,0xff,0xff,0xff,0xff};
-            byte[] writeAck = new byte[] { 0x57,0x00,0x00,0x08,0xff,0xff,0xff,0xff,0xff,0xff,0xff,0xff};
+            byte[] writeTemplate = new byte[] { 0x57,0x00,0x00,0x08,0xff,0xff,0xff,0xff,0xff,0xff,0xff,0xff};
 
             eepAddr = 0;
             ChnIdx = 0;
@@ -504,7 +504,7 @@ namespace RalnoNix.Data
                             // of the address clear) carry a channel's frequencies, and odd blocks
                             // carry its sub-audio codes and flags. ChnIdx advances only after the
                             // odd block. A channel with an empty RxFreq keeps the 0xff fill
-                            // restored from writeAck.
+                            // restored from writeTemplate.
                             if (eepAddr < 1584)
                             {
                                 if ((eepAddr & 0x0008) == 0)//偶通道
@@ -591,7 +591,7 @@ namespace RalnoNix.Data
 
                             }
                             // Addresses with no branch above, such as 1592, 1608 and 1624, are
-                            // sent with only the 0xff fill from writeAck.
+                            // sent with only the 0xff fill from writeTemplate.
                             sp.Write(writeData1, 0, 12);
                             state = STATE.STATE_WRITE2;
                             timesForRetry = 5;
@@ -605,7 +605,7 @@ namespace RalnoNix.Data
                                     // The template is restored before the next block so values
                                     // from one block never leak into the next. Only the address
                                     // bytes are then set.
-                                    Array.Copy(writeAck, writeData1, 12);
+                                    Array.Copy(writeTemplate, writeData1, 12);
                                     eepAddr += 8;
                                     writeData1[1] = (byte)(eepAddr >> 8);
                                     writeData1[2] = (byte)eepAddr;
@@ -683,7 +683,7 @@ namespace RalnoNix.Data
         {
             int idx=0;
             byte[] writeData1 = new byte[] { 0xff, 0x03, 0x00, 0x08, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff };
-            byte[] writeAck = new byte[] { 0xff, 0x03, 0x00, 0x08, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff };
+            byte[] writeTemplate = new byte[] { 0xff, 0x03, 0x00, 0x08, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff };
             byte[] readBuffer = new byte[8];
 
             while (flagTransmitting)
@@ -868,7 +868,7 @@ namespace RalnoNix.Data
                                     {
                                         for (int i = 0; i < 12; i++)
                                         {
-                                            writeData1[i] = writeAck[i];
+                                            writeData1[i] = writeTemplate[i];
                                         }
                                         eepAddr += 8;
                                         state = STATE.STATE_WRITE1;
@@ -1057,11 +1057,11 @@ namespace RalnoNix.Data
         /// <param name="dat"></param>
         private void GetChnFreq(byte[] dat)
         {
-            byte[] rxAddr = new byte[4] { dat[0], dat[1], dat[2], dat[3] };
-            byte[] txAddr = new byte[4] { dat[4], dat[5], dat[6], dat[7] };
+            byte[] rxFreqBuf = new byte[4] { dat[0], dat[1], dat[2], dat[3] };
+            byte[] txFreqBuf = new byte[4] { dat[4], dat[5], dat[6], dat[7] };
 
-            bufForData.dataChannel[ChnIdx].RxFreq = DataToFreq(rxAddr);
-            bufForData.dataChannel[ChnIdx].TxFreq = DataToFreq(txAddr);
+            bufForData.dataChannel[ChnIdx].RxFreq = DataToFreq(rxFreqBuf);
+            bufForData.dataChannel[ChnIdx].TxFreq = DataToFreq(txFreqBuf);
         }
         /// <summary>
         /// 获取信道的相关参数
@@ -1143,7 +1143,7 @@ namespace RalnoNix.Data
         private string DataToCDCSS(byte[] dat)
         {
             
-            bool flagRandom = false;
+            bool flagInverted = false;
             try
             {
                 if (dat[1] == 0xff) return "OFF";
@@ -1152,7 +1152,7 @@ namespace RalnoNix.Data
                 // 0x23, 0x80 gives 0x023, shown as "D023N".
                 if ((dat[1] & 0xc0) == 0xc0)
                 {
-                    flagRandom = true;
+                    flagInverted = true;
                 }
                 string code;
                 UInt16 temp = (UInt16)(((dat[1] & 0x07) << 8) + dat[0]);
@@ -1169,7 +1169,7 @@ namespace RalnoNix.Data
                 {
                     code = "D" + code;
                 }
-                if (flagRandom)
+                if (flagInverted)
                 {
                     code += "I";
                 }
@@ -1279,7 +1279,7 @@ namespace RalnoNix.Data
         /// <summary>
         /// 将字符串格式的CTCSS转换为电码数据
         /// </summary>
-        /// <param name="freq">字符格式的电码数据</param>
+        /// <param name="strDat">字符格式的电码数据</param>
         /// <returns>数据地址</returns>
         private byte[] SubAudioToData(string strDat)
         {
